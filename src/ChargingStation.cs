@@ -1,0 +1,22 @@
+using UnityEngine;
+
+public class ChargingStation : Interactable
+{
+    public bool drained = false;
+
+    public override void Interact()
+    {
+        if (drained)
+        {
+            return;
+        }
+
+        interactionEvent.Invoke();
+        drained = true;
+    }
+
+    public void Reset()
+    {
+        drained = false;
+    }
+}

@@ -1,0 +1,48 @@
+using System.Collections;
+using System.Collections.Generic;
+using Extension;
+using Routines;
+using UnityEngine.Events;
+using UnityEngine;
+
+namespace Enemies
+{
+    public class Ekonom : Enemy
+    {
+        private void FixedUpdate()
+        {
+            timeSinceHit += Time.deltaTime;
+            if (!_isFacingRight && _horizontal > 0f || _isFacingRight && _horizontal < 0f)
+            {
+                Flip();
+            }
+
+            canJump = !isJumping && IsGrounded() && (CheckJumpGap() || CheckJumpObstacle()) &&
+                      !disableMovement;
+
+            if (canJump)
+                jumpRoutine = jumpRoutine == null ? StartCoroutine(Jump()) : null;
+
+            Move();
+        }
+
+
+        protected override IEnumerator SecondaryAttack()
+        {
+            return null;
+        }
+
+        public override IEnumerator Die()
+        {
+            yield return new WaitUntil(IsDamageable);
+            gameObject.SetActive(false);
+        }
+
+        protected override void Death()
+        {
+            enemyDeathSound.HandleSoundEffectPlay();
+            damage = 0;
+            dieRoutine = StartCoroutine(Die());
+        }
+    }
+}
