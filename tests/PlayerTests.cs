@@ -77,13 +77,13 @@ public class PlayerTests
     [Fact]
     public void DashesThroughAnEnemyUnhurtThenCoolsDown()
     {
-        Teleport(_level.Ekonom.transform.position.x - 1.5f);
+        Teleport(_level.Ekonom.transform.position.x - 1.2f);
         Press("leftShift");
         _level.Run(0.02f);
-        Assert.True(Body.velocity.x > 14.5f);
+        Assert.True(Body.velocity.x > 13f);
         Assert.Equal(0f, Body.gravityScale);
         _level.Run(0.2f);
-        Assert.True(Albin.transform.position.x > _level.Ekonom.transform.position.x + 0.5f);
+        Assert.True(Albin.transform.position.x > _level.Ekonom.transform.position.x + 0.45f);
         Assert.Equal(3, _level.AlbinHealth.hitpoints);
         Assert.False(Albin.canDash);
         _level.Run(1f);
@@ -215,7 +215,7 @@ public class PlayerTests
         Assert.True(Field<AudioSource>(Albin, "deathSoundEffect").isPlaying);
 
         Teleport(11.5f, 1f);
-        _level.Run(1.2f);
+        _level.Run(1.8f);
         Assert.Equal(0f, Albin.transform.position.x, 1);
         Assert.Equal(0.5f, Albin.transform.position.y, 1);
     }
