@@ -12,5 +12,6 @@ public class Healthbar : MonoBehaviour
 
     public void UpdateHealthbar(int value, int maxHp)
     {
+        representation.fillAmount = (float)value / maxHp;
     }
 }

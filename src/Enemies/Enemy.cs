@@ -269,7 +269,7 @@ namespace Enemies
 
         protected virtual bool HasReachedTarget(Vector2 pos)
         {
-            return Vector2.Distance(transform.position, pos) <= moveSpeed * 0.01f;
+            return pos.magnitude <= moveSpeed * 0.01f;
         }
 
         bool IgnoreReachingTarget(Vector2 pos)
