@@ -34,8 +34,8 @@ public class Level
         level.EnemyController = Make("EnemyController", 0f, 0f).AddComponent<EnemyController>();
         Box(Make("Ground", 0f, -0.5f, layer: "Ground"), 20f, 1f);
         Box(Make("Ground", 21.5f, -0.5f, layer: "Ground"), 17f, 1f);
-        var abyss = Make("Abyss", 11.5f, -4f, layer: "Abyss");
-        Box(abyss, 3f, 2f, true);
+        var abyss = Make("Abyss", 11.5f, -1.5f, layer: "Abyss");
+        Box(abyss, 3f, 1f, true);
 
         level.Station = Interactable<ChargingStation>("ChargingStation", -3f);
         level.Computer = Interactable<Computer>("Computer", -6f);
