@@ -68,12 +68,10 @@ namespace UnityEngine.Audio
 {
     public class AudioMixer : Object
     {
-        public AudioMixerSnapshot[] snapshots;
         public float[] weights;
 
         public void TransitionToSnapshots(AudioMixerSnapshot[] snapshots, float[] weights, float timeToReach)
         {
-            this.snapshots = snapshots;
             this.weights = weights;
         }
     }

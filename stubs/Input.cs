@@ -46,10 +46,7 @@ namespace UnityEngine.InputSystem
 
         public InputActionMap(string name)
         {
-            this.name = name;
         }
-
-        public string name { get; }
 
         public InputAction AddAction(string name, string binding = null)
         {
