@@ -128,6 +128,7 @@ public sealed class Albin : DamageableBehaviour, PlayerControls.IPlayerActions
         _playerControls.Player.SetCallbacks(this);
 
         health = GetComponent<Health>();
+        health.onPlayerHurt.RemoveListener(ApplyDamage);
         health.onPlayerHurt.AddListener(ApplyDamage);
         pAttackRender.enabled = false;
         animator = albinRepresentation.GetComponent<Animator>();
@@ -356,7 +357,7 @@ public sealed class Albin : DamageableBehaviour, PlayerControls.IPlayerActions
 
     public void OnDash(InputAction.CallbackContext context)
     {
-        if ((!context.started && !context.performed && !context.canceled) || !canDash)
+        if ((!context.started && !context.performed) || !canDash)
         {
             return;
         }

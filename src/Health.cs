@@ -25,6 +25,7 @@ public class Health : MonoBehaviour
 
     public Image representation;
     private Coroutine _waitRoutine;
+    private Coroutine _healRoutine;
 
     private void Awake()
     {
@@ -103,7 +104,12 @@ public class Health : MonoBehaviour
 
     public void HealToFull()
     {
-        StartCoroutine(IncrementHealth());
+        if (_healRoutine != null)
+        {
+            StopCoroutine(_healRoutine);
+        }
+
+        _healRoutine = StartCoroutine(IncrementHealth());
     }
 
     private IEnumerator DisableCanvas()

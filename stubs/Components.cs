@@ -117,6 +117,8 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) => _calls += call;
 
+        public void RemoveListener(UnityAction call) => _calls -= call;
+
         public void Invoke() => _calls?.Invoke();
     }
 
@@ -126,6 +128,8 @@ namespace UnityEngine.Events
         private UnityAction<T0> _calls;
 
         public void AddListener(UnityAction<T0> call) => _calls += call;
+
+        public void RemoveListener(UnityAction<T0> call) => _calls -= call;
 
         public void Invoke(T0 arg0) => _calls?.Invoke(arg0);
     }

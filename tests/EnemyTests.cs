@@ -38,6 +38,23 @@ public class EnemyTests
     }
 
     [Fact]
+    public void PatrolsBackToItsFirstWaypoint()
+    {
+        var ekonom = Level.Enemy<Ekonom>(-7f, 0.4f, Waypoints(-8f, -6f, -4f));
+        Level.ActivateAll();
+        var reachedLast = false;
+        var back = false;
+        for (var i = 0; i < 1000 && !back; i++)
+        {
+            _level.Run(0.02f);
+            reachedLast |= ekonom.transform.position.x > -4.3f;
+            back = reachedLast && ekonom.transform.position.x < -7.7f;
+        }
+
+        Assert.True(back);
+    }
+
+    [Fact]
     public void ChasesAlbinJumpingAnObstacleAndTheGap()
     {
         Box(Make("Obstacle", 8f, 0.5f, layer: "Ground"), 0.5f, 1f);
@@ -81,6 +98,16 @@ public class EnemyTests
     }
 
     [Fact]
+    public void ReenabledEnemyStillSeesAlbin()
+    {
+        _level.Ekonom.gameObject.SetActive(false);
+        _level.Albin.transform.position = new Vector3(5f, 0.5f);
+        _level.Ekonom.gameObject.SetActive(true);
+        _level.Run(0.3f);
+        Assert.True(_level.Ekonom.foeRegistered);
+    }
+
+    [Fact]
     public void EnemyControllerResetsEveryEnemysHealth()
     {
         var dateit = Level.Enemy<Dateit>(-6f, 0.4f, Waypoints(-8f, -4.5f));
@@ -92,11 +119,11 @@ public class EnemyTests
         Assert.Equal(2, dateit.health.hitpoints);
     }
 
-    private BigBadWolf Wolf(int primaryAttackWeight, int secondaryAttackWeight)
+    private BigBadWolf Wolf(int primaryAttackWeight, int secondaryAttackWeight, float albinX = 16f)
     {
         _level.Ekonom.gameObject.SetActive(false);
-        _level.Albin.transform.position = new Vector3(16f, 0.5f);
-        var wolf = Enemy<BigBadWolf>(14f, 3.5f, null);
+        _level.Albin.transform.position = new Vector3(albinX, 0.5f);
+        var wolf = Enemy<BigBadWolf>(albinX - 2f, 3.5f, null);
         wolf.enemyLayerCollider.isTrigger = true;
         wolf.aggroRange = 30f;
         wolf.minDistanceToGround = 3f;
@@ -117,12 +144,14 @@ public class EnemyTests
         return wolf;
     }
 
-    [Fact]
-    public void WolfHoversAboveAlbinClosesInAndSlams()
+    [Theory]
+    [InlineData(16f)]
+    [InlineData(-4f)]
+    public void WolfHoversAboveAlbinClosesInAndSlams(float albinX)
     {
-        var wolf = Wolf(1, 0);
+        var wolf = Wolf(1, 0, albinX);
         _level.Run(1.9f);
-        Assert.InRange(wolf.transform.position.x, 15.5f, 16.5f);
+        Assert.InRange(wolf.transform.position.x, albinX - 0.5f, albinX + 0.5f);
         Assert.InRange(wolf.transform.position.y, 3f, 4.5f);
         Assert.False(wolf.chargingUp);
         for (var i = 0; i < 200 && _level.AlbinHealth.hitpoints == 3; i++)

@@ -52,15 +52,17 @@ public class LevelTests
         Assert.Equal(-7f, near.transform.position.x, 0.15f);
     }
 
-    [Fact]
-    public void WaterWaveHurtsWhatItTouchesThenIsGone()
+    [Theory]
+    [InlineData(0.5f)]
+    [InlineData(1.5f)]
+    public void WaterWaveHurtsWhatItTouchesThenIsGone(float waypointY)
     {
         var go = Make("Wave", -8f, 0.5f, layer: "Water");
         Box(go, 0.5f, 1f, true);
         var water = go.AddComponent<Water>();
         water.rb = go.AddComponent<Rigidbody2D>();
         water.rb.gravityScale = 0f;
-        water.waypoint = Make("WaveEnd", -2f, 0.5f).transform;
+        water.waypoint = Make("WaveEnd", -2f, waypointY).transform;
         water.speed = 5f;
         water.damage = 1;
         water.Set("waveSoundEffect", go.AddComponent<AudioSource>());

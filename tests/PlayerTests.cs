@@ -1,6 +1,7 @@
 using System.IO;
 using System.Reflection;
 using System.Text.Json;
+using Extension;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
@@ -41,7 +42,10 @@ public class PlayerTests
         Assert.True(Albin.transform.position.x < -1f);
         Assert.True(Albin.transform.localScale.x < 0f);
         Assert.All(Albin.transform.GetComponentsInChildren<Animator>(), a => Assert.True(a.GetBool("Moving")));
-        Assert.True(Field<AudioSource>(Albin, "walkSoundEffect").isPlaying);
+        var walk = Field<AudioSource>(Albin, "walkSoundEffect");
+        Assert.True(walk.isPlaying);
+        walk.HandlePlayContinousSound(() => false);
+        Assert.False(walk.isPlaying);
 
         Release("a");
         Press("d");
@@ -88,6 +92,8 @@ public class PlayerTests
         Assert.False(Albin.canDash);
         _level.Run(1f);
         Assert.True(Albin.canDash);
+        Release("leftShift");
+        Assert.False(Albin.isDashing);
     }
 
     [Fact]
@@ -147,6 +153,14 @@ public class PlayerTests
         Release("e");
         Press("e");
         _level.Run(0.6f);
+        Assert.Equal(3, _level.AlbinHealth.hitpoints);
+
+        _level.Run(0.5f);
+        _level.AlbinHealth.TakeDamage(1, Vector2.zero);
+        _level.AlbinHealth.HealToFull();
+        _level.Run(0.3f);
+        _level.AlbinHealth.HealToFull();
+        _level.Run(2f);
         Assert.Equal(3, _level.AlbinHealth.hitpoints);
     }
 

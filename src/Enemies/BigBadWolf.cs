@@ -51,7 +51,9 @@ namespace Enemies
             mContactFilter2D = new ContactFilter2D() {layerMask = _ground, useLayerMask = true};
             albinContactFilter2D = new ContactFilter2D() {layerMask = _albinLayer, useLayerMask = true};
             ec = FindFirstObjectByType<EnemyController>();
+            health.onPlayerHurt.RemoveListener(ApplyDamage);
             health.onPlayerHurt.AddListener(ApplyDamage);
+            health.onPlayerDeath.RemoveListener(Death);
             health.onPlayerDeath.AddListener(Death);
             StartCoroutine(CustomRoutines.SlowUpdate(this, RegisterFoe, checkAlbinInterval));
             
@@ -69,6 +71,7 @@ namespace Enemies
 
         private void OnEnable()
         {
+            StopAllCoroutines();
             Awake();
             if (!ec.enemiesInScene.Contains(this))
             {
@@ -84,7 +87,7 @@ namespace Enemies
         private IEnumerator WaitALittle()
         {
             yield return new WaitForSeconds(2);
-            canAttack = true;
+            SetCanAttack(true);
         }
 
         private void FixedUpdate()
@@ -139,8 +142,7 @@ namespace Enemies
             vel.x = Mathf.Clamp(vel.x, -moveSpeed, moveSpeed);
             _rb.velocity = vel;
 
-            var absScale = Mathf.Abs(direction.x - transform.position.x);
-            var deltaX = transform.position.x - absScale;
+            var deltaX = direction.x;
 
             var forceX = acceleration * deltaX - _rb.velocity.x * leftRightDamping;
             _rb.AddForce(new Vector2(forceX, 0f));

@@ -32,6 +32,7 @@ namespace Enemies
 
         protected override void Death()
         {
+            base.Death();
             enemyDeathSound.HandleSoundEffectPlay();
             damage = 0;
             disableMovement = true;

@@ -18,6 +18,7 @@ namespace Enemies
         public WaypointGroup wg;
 
         private int WaypointIdx = 0;
+        private bool _fromEnd;
 
         //Movement
         protected Rigidbody2D _rb;
@@ -89,7 +90,6 @@ namespace Enemies
             health.onPlayerHurt.AddListener(ApplyDamage);
             health.onPlayerDeath.AddListener(Death);
             ec = FindFirstObjectByType<EnemyController>();
-            StartCoroutine(CustomRoutines.SlowUpdate(this, RegisterFoe, checkAlbinInterval));
         }
 
         
@@ -111,6 +111,7 @@ namespace Enemies
             isJumping = false;
             WaypointIdx = 0;
             ec.enemiesInScene.Add(this);
+            StartCoroutine(CustomRoutines.SlowUpdate(this, RegisterFoe, checkAlbinInterval));
         }
 
         /// <summary>
@@ -154,7 +155,7 @@ namespace Enemies
         protected bool IsGrounded()
         {
             Collider2D[] results = new Collider2D[2];
-            return grounded.OverlapCollider(mContactFilter2D, results) == 1;
+            return grounded.OverlapCollider(mContactFilter2D, results) > 0;
         }
 
         protected virtual bool CheckJumpGap()
@@ -252,12 +253,14 @@ namespace Enemies
             {
                 WaypointIdx = 0;
             }
-            else if (WaypointIdx == wg.mWaypoints.Count - 1)
+            else if (WaypointIdx == wg.mWaypoints.Count - 1 || _fromEnd && WaypointIdx > 0)
             {
+                _fromEnd = true;
                 WaypointIdx--;
             }
             else
             {
+                _fromEnd = false;
                 WaypointIdx++;
             }
         }

@@ -48,9 +48,9 @@ namespace Environment
 
         bool HasReachedTarget(Vector2 pos)
         {
-            // The tolerance scales with speed: at speed 5, the wave stops within 0.5 units of the
-            // waypoint.
-            return Vector2.Distance(transform.position, pos) <= speed * 0.1f;
+            // The wave travels level, so only x counts. The tolerance scales with speed: at speed 5,
+            // the wave stops within 0.5 units of the waypoint's x.
+            return Mathf.Abs(transform.position.x - pos.x) <= speed * 0.1f;
         }
         private void OnTriggerEnter2D(Collider2D other)
         {

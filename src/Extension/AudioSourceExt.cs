@@ -22,6 +22,7 @@ namespace Extension
             if (!playPredicate())
             {
                 source.Stop();
+                return;
             }
             
             if (source.isPlaying)
