@@ -313,10 +313,10 @@ public sealed class Albin : DamageableBehaviour, PlayerControls.IPlayerActions
 
         _isFacingRight = !_isFacingRight;
 
-        var transformLocalScale = transform;
-        var localScale = transformLocalScale.localScale;
+        var albinTransform = transform;
+        var localScale = albinTransform.localScale;
         localScale.x *= -1;
-        transformLocalScale.localScale = localScale;
+        albinTransform.localScale = localScale;
     }
 
     private void OnEnable()
@@ -520,8 +520,8 @@ public sealed class Albin : DamageableBehaviour, PlayerControls.IPlayerActions
         canDash = false;
         isDashing = true;
         rb.gravityScale = 0f;
-        var facingRight = transform.localScale.x;
-        rb.velocity = new Vector2(facingRight * 15f, 0);
+        var facingDirection = transform.localScale.x;
+        rb.velocity = new Vector2(facingDirection * 15f, 0);
         dashSoundEffect.HandleSoundEffectPlay();
 
         yield return new WaitForSeconds(dashTime);

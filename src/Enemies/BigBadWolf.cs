@@ -158,8 +158,8 @@ namespace Enemies
             // Check if the ray hits
             if (hit.collider != null)
             {
-                var absScale = Mathf.Abs(hit.point.y - transform.position.y);
-                var deltaY = minDistanceToGround - absScale;
+                var distanceToGround = Mathf.Abs(hit.point.y - transform.position.y);
+                var deltaY = minDistanceToGround - distanceToGround;
                 var forceY = liftForce * deltaY - _rb.velocity.y * upDownDamping;
                 _rb.AddForce(Vector3.up * forceY);
             }
@@ -317,9 +317,9 @@ namespace Enemies
                 return (leftCircle, cPos, rightCircle);
             }
 
-            var half = 2f * halfParabolaRange;
-            var halfHalf = 2f * Mathf.Asin(half / radius * 0.5f);
-            var height = radius * Mathf.Cos(halfHalf * 0.5f);
+            var chord = 2f * halfParabolaRange;
+            var centralAngle = 2f * Mathf.Asin(chord / radius * 0.5f);
+            var height = radius * Mathf.Cos(centralAngle * 0.5f);
 
 
             var left = new Vector2(cPos.x - halfParabolaRange, cPos.y - height);
@@ -335,9 +335,9 @@ namespace Enemies
                 return (Vector2.left, Vector2.up, Vector2.right);
             }
 
-            var half = 2f * halfParabolaRange;
-            var halfHalf = 2f * Mathf.Asin(half / radius * 0.5f);
-            var height = radius * Mathf.Cos(halfHalf * 0.5f);
+            var chord = 2f * halfParabolaRange;
+            var centralAngle = 2f * Mathf.Asin(chord / radius * 0.5f);
+            var height = radius * Mathf.Cos(centralAngle * 0.5f);
 
             var a = (Vector2) overrideTransform.position + arcDir * 0.4f;
 

@@ -41,11 +41,11 @@ namespace Enemies
 
         public override IEnumerator Die()
         {
-            var fOld = timeInvulnerable;
+            var oldTimeInvulnerable = timeInvulnerable;
             timeInvulnerable = enemyDeathSound.clip.length;
             yield return new WaitUntil(IsDamageable);
             gameObject.SetActive(false);
-            timeInvulnerable = fOld;
+            timeInvulnerable = oldTimeInvulnerable;
         }
     }
 }

@@ -224,8 +224,8 @@ namespace Enemies
 
         protected override IEnumerator OnDamageTaken(Func<bool> predicate, Vector2 hitFrom)
         {
-            var kD = (hitFrom - (Vector2) transform.position).normalized;
-            _rb.AddRelativeForce(new Vector2(-kD.x * 15f, 10f), ForceMode2D.Impulse);
+            var knockbackDirection = (hitFrom - (Vector2) transform.position).normalized;
+            _rb.AddRelativeForce(new Vector2(-knockbackDirection.x * 15f, 10f), ForceMode2D.Impulse);
             yield return new WaitUntil(predicate);
             disableMovement = false;
         }

@@ -35,9 +35,9 @@ namespace Projectiles
         /// along the projectile's local axes. Only the carried-over x speed is clamped, to
         /// ±projectileSpeed.
         /// </summary>
-        void SeekTarget(Vector2 shootDirection)
+        void SeekTarget(Vector2 targetPosition)
         {
-            Vector2 diff = shootDirection - (Vector2)parent.transform.position;
+            Vector2 diff = targetPosition - (Vector2)parent.transform.position;
             Vector2 velocity = rb.velocity;
             velocity.x = Mathf.Clamp(velocity.x, -projectileSpeed, projectileSpeed);
             rb.velocity = velocity;
