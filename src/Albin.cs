@@ -152,8 +152,7 @@ public sealed class Albin : DamageableBehaviour, PlayerControls.IPlayerActions
 
     private void FixedUpdate()
     {
-        var deltaTime = Time.deltaTime;
-        timeSinceHit += deltaTime;
+        timeSinceHit += Time.deltaTime;
 
         if ((!_isFacingRight && _horizontal > 0) || (_isFacingRight && _horizontal < 0))
         {

@@ -264,7 +264,7 @@ namespace Enemies
 
         private IEnumerator ChooseAttack()
         {
-            var chooser = UnityEngine.Random.Range(secondaryAttackWeight, primaryAttackWeight);
+            var chooser = Random.Range(secondaryAttackWeight, primaryAttackWeight);
             if (chooser < 0)
             {
                 secondaryAttackWeight++;
@@ -379,7 +379,7 @@ namespace Enemies
 
         protected override Vector2 GetFoeDirection()
         {
-            return (Vector2) overrideTransform.position - (Vector2) transform.position;
+            return overrideTransform.position - transform.position;
         }
 
         protected void OnTriggerEnter2D(Collider2D other)

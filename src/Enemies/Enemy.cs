@@ -180,8 +180,8 @@ namespace Enemies
 
         protected virtual Vector2 GetFoeDirection()
         {
-            return (Vector2) overrideTransform.position -
-                   (Vector2) transform.position;
+            return overrideTransform.position -
+                   transform.position;
         }
 
         protected override IEnumerator Jump()

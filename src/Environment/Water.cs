@@ -23,7 +23,7 @@ namespace Environment
         {
             Vector2 position = transform.position;
             // Only the x offset is used, so the wave travels level whatever the waypoint's height.
-            Vector2 moveDir = new Vector2(((Vector2)waypoint.position).x - position.x, 0).normalized;
+            Vector2 moveDir = new Vector2(waypoint.position.x - position.x, 0).normalized;
 
             rb.velocity = moveDir * speed;
             
